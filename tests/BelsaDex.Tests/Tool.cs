@@ -1,16 +1,21 @@
 using System.Diagnostics;
 
+// The tests run the tool under Mono inside `script`, as on this project's Linux machines.
+[assembly: System.Runtime.Versioning.SupportedOSPlatform("linux")]
+
 namespace BelsaDex.Tests
 {
     // Runs the built BelsaDex.exe under Mono as a user does: inside `script`, so that
     // Console.ReadKey has a terminal, with the keys typed into that terminal.
     static class Tool
     {
-        public static readonly string Exe = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory,
-            "..", "..", "..", "..", "..", "src", "bin", "Debug", "net48", "BelsaDex.exe"));
+        static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", ".."));
+
+        public static readonly string Exe = Path.Combine(Root, "src", "bin", "Debug", "net48", "BelsaDex.exe");
 
         // A temporary folder that stands for one laptop: the BIOS registry key (none where model
-        // is null) and the video controllers that WMI lists (no WMI data where controllers is null).
+        // is null), the video controllers that WMI lists (no WMI data where controllers is null)
+        // and Lib_SWPM/flash.sh, the stand-in package that prints its arguments.
         public static string Machine(string model, string bios, params string[] controllers)
         {
             string folder = Directory.CreateTempSubdirectory("belsadex").FullName;
@@ -28,6 +33,8 @@ namespace BelsaDex.Tests
                 Directory.CreateDirectory(Path.Combine(folder, "wmi"));
                 File.WriteAllLines(Path.Combine(folder, "wmi", "Win32_VideoController.txt"), controllers);
             }
+            Directory.CreateDirectory(Path.Combine(folder, "Lib_SWPM"));
+            File.Copy(Path.Combine(Root, "stubs", "machine", "Lib_SWPM", "flash.sh"), Path.Combine(folder, "Lib_SWPM", "flash.sh"));
             return folder;
         }
 
