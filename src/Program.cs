@@ -494,6 +494,7 @@ namespace BelsaDex
                 {
 
                     Object o = keyRoot.GetValue(sValueName);
+                    keyRoot.Close();
 
                     // A value that exists but is null stays as an empty string rather than
                     // "ERROR".
